@@ -202,7 +202,7 @@ namespace DevExpress.CodeAnalysis.Html {
             {
                 // The cast throws if the symbol at index is not an HtmlSymbol, unlike the overload
                 // below, which passes null to the predicate.
-                if (((HtmlSymbol)symbols[index]).Type != sequence[0])
+                if (index >= symbols.Count || ((HtmlSymbol)symbols[index]).Type != sequence[0])
                     return false;
                 if (sequence.Length == 1)
                     return true;
@@ -262,7 +262,7 @@ namespace DevExpress.CodeAnalysis.Html {
             bool IsEmptyTagClose(IReadOnlyList<ISymbol> symbols, out SyntaxToken syntaxToken, ref int index)
             {
                 syntaxToken = new SyntaxToken();
-                if (!SymbolSequenceMatches(symbols, false, false, index, HtmlSymbolType.ForwardSlash, HtmlSymbolType.CloseAngle))
+                if (!SymbolSequenceMatches(symbols, false, false, index, HtmlSymbolType.Solidus, HtmlSymbolType.CloseAngle))
                     return false;
                 var slash = ReadToken(true, true);
                 var angle = ReadToken(true, false);
@@ -363,7 +363,7 @@ namespace DevExpress.CodeAnalysis.Html {
                     return false;
                 bool result = SymbolSequenceMatches(symbols, false, false, index,
                     new Func<HtmlSymbol, bool>((s) => { return s.Type == HtmlSymbolType.OpenAngle; }),
-                    new Func<HtmlSymbol, bool>((s) => { return s.Type == HtmlSymbolType.ForwardSlash; }));
+                    new Func<HtmlSymbol, bool>((s) => { return s.Type == HtmlSymbolType.Solidus; }));
                 if (!result)
                     return false;
                 AddTextIfNeeded();

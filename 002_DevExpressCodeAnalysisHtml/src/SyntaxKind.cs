@@ -57,5 +57,8 @@ namespace DevExpress.CodeAnalysis.Html {
         RazorComment = 43,
         TransitionStarToken = 44,
         StarTransitionToken = 45,
+        UnclosedElement = 46,
+        RazorExpressionEscape = 47,
+        Punctuation = 48,
     }
 }

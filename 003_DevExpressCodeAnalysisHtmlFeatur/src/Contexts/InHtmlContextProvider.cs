@@ -14,7 +14,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Contexts {
             var active = GetActiveNode(context);
             // Any Razor code block within the selection under the active node makes this false;
             // everything else counts as markup.
-            if(active == null || active.DescendantNodesAndSelf(context.SelectionSpan).Any(n => n.Kind == SyntaxKind.RazorInlineCodeBlock || n.Kind == SyntaxKind.RazorCodeBlock))
+            if(active == null || active.DescendantNodesAndSelf(context.SelectionSpan).Any(n => n.Kind == SyntaxKind.RazorCode || n.Kind == SyntaxKind.RazorDirective))
                 return Task.FromResult(false);
 
             return Task.FromResult(true);

@@ -14,8 +14,8 @@ namespace DevExpress.CodeAnalysis.Html.Features.Contexts {
         const string TagName = "tagName";
 
         /// <summary>
-        /// Despite the name, closing tags match too, because ElementEnd is accepted alongside
-        /// ElementStart.
+        /// Despite the name, closing tags match too, because EndTag is accepted alongside
+        /// StartTag.
         /// </summary>
         public override Task<bool> IsSatisfiedAsync(IProviderContext context, ParameterCollection parameters) {
             var active = GetActiveNode(context);
@@ -23,8 +23,8 @@ namespace DevExpress.CodeAnalysis.Html.Features.Contexts {
                 return Task.FromResult(false);
 
             switch (active.Kind) {
-                case SyntaxKind.ElementStart:
-                case SyntaxKind.ElementEnd:
+                case SyntaxKind.StartTag:
+                case SyntaxKind.EndTag:
                     // An empty or missing tagName parameter means any tag matches.
                     var filter = parameters.GetString(TagName);
 

@@ -14,7 +14,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Contexts {
         public override Task<bool> IsSatisfiedAsync(IProviderContext context, ParameterCollection parameters) {
             var active = GetActiveNode(context);
             // Only inline Razor blocks qualify; the active node must be the block itself.
-            if (active == null || active.Kind != SyntaxKind.RazorInlineCodeBlock)
+            if (active == null || active.Kind != SyntaxKind.RazorCode)
                 return Task.FromResult(false);
 
             var fullSpan = active.Span;

@@ -33,7 +33,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
         /// taken, so it can fall back to markup rules.
         /// </summary>
         TextSpan ExpandSelectionForEmbedding(BaseEmbeddedCodeSyntax baseEmbeddedCodeSyntax, TextSpan selection) {
-            HtmlSyntaxTree syntaxTree = baseEmbeddedCodeSyntax.SyntaxTree;
+            SyntaxTree syntaxTree = baseEmbeddedCodeSyntax.SyntaxTree;
             if (syntaxTree == null)
                 return selection;
             SyntaxNode root = syntaxTree.GetEmbeddedCodeRootNode<SyntaxNode>(baseEmbeddedCodeSyntax);
@@ -64,8 +64,8 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
             if (htmlSyntaxNode == null)
                 return selection;
             switch (htmlSyntaxNode.Kind) {
-                case SyntaxKind.EmbeddedCode:
-                case SyntaxKind.EmbedderEmbeddedCode:
+                case SyntaxKind.RazorCode:
+                case SyntaxKind.RazorDirective:
                     return ExpandForEmbeddedCode(selection, htmlSyntaxNode as BaseEmbeddedCodeSyntax);
                 case SyntaxKind.Attribute:
                     return ExpandForAttribute(selection, htmlSyntaxNode as AttributeSyntax);
@@ -79,7 +79,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
                     return ExpandForElement(selection, htmlSyntaxNode as ElementSyntax);
                 // A comment has no inner structure worth stepping through, so it jumps straight to
                 // its full span.
-                case SyntaxKind.HtmlComment:
+                case SyntaxKind.Comment:
                     return htmlSyntaxNode.FullSpan;
             }
             return ExpandSelectionCommon(htmlSyntaxNode, selection);
@@ -179,7 +179,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
             if (element == null) {
                 // A parent that is embedded code goes back through the embedded-language expander
                 // rather than jumping to its span.
-                if (syntaxNode.Parent.Kind == SyntaxKind.EmbeddedCode)
+                if (syntaxNode.Parent.Kind == SyntaxKind.RazorCode)
                     return ExpandForEmbeddedCode(selection, syntaxNode.Parent as BaseEmbeddedCodeSyntax);
                 return syntaxNode.Parent.Span;
             }

@@ -52,18 +52,18 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 			return (int)node.Kind;
 		}
 		public override int CoerceTokenKind(SyntaxToken token, TextSpan span) {
-			// Skipped tokens map to None, so missing, zero-length and escape tokens never take
+			// Skipped tokens map to Unknown, so missing, zero-length and escape tokens never take
 			// part in kind comparison.
 			if(CanSkipToken(token))
-				return (int)SyntaxKind.None;
+				return (int)SyntaxKind.Unknown;
 			if((token.Parent is RazorCodeSyntax embeddedCode) && embeddedCode.GetEmbeddedCodeRootNode<SyntaxNode>() is SyntaxNode embeddedCodeRoot && embeddedCodeRoot.Span.Contains(token.SpanStart)) {
 				EnsureEmbeddedCodePattern(embeddedCodeRoot);
 				Microsoft.CodeAnalysis.SyntaxToken embeddedToken = embeddedCodeRoot.FindToken(token.SpanStart);
 				if(embeddedToken.Span.Contains(token.Span))
 					return embeddedCodePattern.CoerceTokenKind(embeddedToken, span);
 				// An embedded markup token that does not map onto a single embedded token gets
-				// kind None, the same as a skipped token.
-				return (int)SyntaxKind.None;
+				// kind Unknown, the same as a skipped token.
+				return (int)SyntaxKind.Unknown;
 			}
 			return (int)token.Kind;
 		}
@@ -158,7 +158,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 		protected override bool IsOpenToken(SyntaxToken token) {
 			// Only punctuation and start-tag delimiters can open a pair. Any other kind is
 			// rejected before the base check.
-			if(token.Kind != SyntaxKind.Punctuation && token.Kind != SyntaxKind.StartTagOpenToken && token.Kind != SyntaxKind.StartTagCloseToken)
+			if(token.Kind != SyntaxKind.Punctuation && token.Kind != SyntaxKind.LessThanToken && token.Kind != SyntaxKind.CloseAngleToken)
 				return false;
 			return base.IsOpenToken(token);
 		}
@@ -202,11 +202,11 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 			if(token.IsMissing)
 				return Array.Empty<SyntaxTokenPart>();
 			switch(token.Kind) {
-				case SyntaxKind.StartCommentToken:
-				case SyntaxKind.EndCommentToken:
+				case SyntaxKind.LessThanExclamationMinusMinusToken:
+				case SyntaxKind.MinusMinusGreaterThanToken:
 					// Comment delimiters can never be changed.
 					return new SyntaxTokenPart[] { new SyntaxTokenPart(token.ToString(), token.Span, (int)token.Kind, ChangePossibility.None, PartType.Comment, string.Empty, string.Empty, 0) };
-				case SyntaxKind.Name:
+				case SyntaxKind.IdentifierToken:
 					// Attribute, tag and end-tag names may change in text and kind. Other names
 					// may change in text only.
 					if(token.Parent is AttributeSyntax attribute && attribute.NameToken == token)
@@ -218,7 +218,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 						return new SyntaxTokenPart[] { new SyntaxTokenPart(token.ToString(), token.Span, (int)token.Kind, ChangePossibility.TokenText | ChangePossibility.RawKind, PartType.ClosingCharsBeforeTagName, string.Empty, string.Empty, 0) };
 					return new SyntaxTokenPart[] { new SyntaxTokenPart(token.ToString(), token.Span, (int)token.Kind, ChangePossibility.TokenText, PartType.None, string.Empty, string.Empty, 0) };
 				case SyntaxKind.Text:
-				case SyntaxKind.XmlCharacter:
+				case SyntaxKind.TextToken:
 					// Text inside a string is merged into one part covering all its text tokens.
 					// For example, tokens "a", " ", "b" spanning 10..13 become "a b" with span
 					// 10..13.

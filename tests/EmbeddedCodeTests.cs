@@ -30,10 +30,8 @@ namespace Tests {
 		}
 
 		static (Document document, SyntaxTree tree) OpenView(string name, string text) {
-			string folder = TestSite.Create("views/home/" + name, text);
-			string path = Path.Combine(folder, "views/home/" + name);
-			var document = SiteWorkspace.Create(folder).CurrentSolution.Projects.SelectMany(p => p.Documents).Single(d => d.FilePath == path);
-			return (document, new HtmlLanguageService().GetDocument(path));
+			var host = TestSite.Open("views/home/" + name, text + "[||]");
+			return (host.GetDocument(), new HtmlLanguageService().GetDocument(host.FilePath));
 		}
 		static T Find<T>(SyntaxTree tree, int embeddedIndex, Func<T, bool> predicate) where T : SyntaxNode {
 			var embedded = tree.Root.DescendantNodes().OfType<BaseEmbeddedCodeSyntax>().ElementAt(embeddedIndex);

@@ -123,13 +123,13 @@ namespace Tests {
 		[Test]
 		public void LanguageServiceParsesTheFileItIsAskedFor() {
 			var service = new CompositionContainer(new AssemblyCatalog(typeof(IHtmlLanguageService).Assembly)).GetExportedValue<IHtmlLanguageService>();
-			string folder = TestSite.Create("views/index.cshtml", "<p>@x</p>");
-			string path = Path.Combine(folder, "views/index.cshtml");
+			string path = TestSite.Open("views/index.cshtml", "<p>@x</p>[||]", "controllers/homecontroller.cs", "class HomeController { }").FilePath;
 			var tree = service.GetDocument(path);
 			Assert.AreEqual(path, tree.FilePath);
 			Assert.AreEqual("C#", tree.EmbeddedLanguageName);
 			Assert.AreEqual("<p>@x</p>", tree.Root.ToFullString());
-			Assert.IsNull(service.GetDocument(Path.Combine(folder, "missing.cshtml")));
+			Assert.IsNull(service.GetDocument(Path.ChangeExtension(path, ".vbhtml")));
+			Assert.IsNull(service.GetDocument(Path.Combine(Path.GetDirectoryName(path), "../controllers/homecontroller.cs")));
 		}
 	}
 }

@@ -1,9 +1,7 @@
 using System;
-using System.IO;
 using System.Linq;
 using DevExpress.CodeAnalysis.Html;
 using DevExpress.CodeAnalysis.Html.Syntax;
-using HostStandIn;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.Text;

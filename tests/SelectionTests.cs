@@ -16,6 +16,7 @@ namespace Tests {
 		[TestCase("index.cshtml", "<p>x</p>\n@{ var a[||]b = 1; }", "ab", "ab = 1", "var ab = 1", "var ab = 1;", "{ var ab = 1; }", "@{ var ab = 1; }")]
 		[TestCase("index.vbhtml", "<p>x</p>\n@Code\n    Dim a[||]b = 1\nEnd Code", "ab", "ab = 1", "Dim ab = 1", "Code\n    Dim ab = 1\nEnd Code", "@Code\n    Dim ab = 1\nEnd Code")]
 		[TestCase("index.cshtml", "<p><!-- a[||]b --></p>", "<!-- ab -->")]
+		[TestCase("index.cshtml", "<p>a[||]b</p>", "ab", "<p>ab</p>", "<p>ab</p>")]
 		public void ExpandsStepByStep(string fileName, string source, params string[] steps) {
 			using(var host = TestSite.Open("views/home/" + fileName, source)) {
 				string text = System.IO.File.ReadAllText(host.FilePath);

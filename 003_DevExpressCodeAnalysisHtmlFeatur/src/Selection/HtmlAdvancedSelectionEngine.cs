@@ -175,6 +175,8 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
         TextSpan ExpandSelectionCommon(HtmlSyntaxNode syntaxNode, TextSpan selection) {
             if (syntaxNode.Span != selection)
                 return syntaxNode.Span;
+            if (syntaxNode.Parent == null)
+                return selection;
             ElementSyntax element = syntaxNode.Parent as ElementSyntax;
             if (element == null) {
                 // A parent that is embedded code goes back through the embedded-language expander

@@ -62,6 +62,16 @@ namespace Tests {
 			Assert.AreEqual("1", startTag.Attributes[1].Value.ToString());
 		}
 
+		[TestCase("<a href = x>l</a>\n<p>z</p>", "x")]
+		[TestCase("<a title=\"a@(x)\">l</a>\n<p>z</p>", "\"a\"")]
+		public void EndsAnAttributeValueWhereItsTagGoesOn(string text, string value) {
+			var root = Parse(text).Root;
+			CollectionAssert.AreEqual(new[] { SyntaxKind.Element, SyntaxKind.Text, SyntaxKind.Element }, root.Children.Select(n => n.Kind));
+			var element = (ElementSyntax)root.Children[0];
+			Assert.AreEqual(value, element.StartTag.Attributes.Single().Value.ToString());
+			Assert.AreEqual("l", element.Content.Single().ToString());
+		}
+
 		class KindVisitor : HtmlSyntaxVisitor<string> {
 			public override string VisitElement(ElementSyntax element) => "element";
 			public override string VisitText(TextSyntax text) => "text";

@@ -743,12 +743,12 @@ namespace DevExpress.CodeAnalysis.Html {
             {
                 var tokenBuilder = ImmutableArray.CreateBuilder<SyntaxToken>();
                 int symbolCount = symbols.Count;
-                // An unquoted value runs until whitespace or a newline, or the end of the span. An
-                // empty value gets one zero-length token.
+                // An unquoted value runs until whitespace, a newline or the tag's ">", or the end of
+                // the span. An empty value gets one zero-length token.
                 for (int i = index; i < symbolCount; i++)
                 {
                     HtmlSymbolType symbolType = ((HtmlSymbol)symbols[i]).Type;
-                    if (symbolType == HtmlSymbolType.NewLine || symbolType == HtmlSymbolType.WhiteSpace)
+                    if (symbolType == HtmlSymbolType.NewLine || symbolType == HtmlSymbolType.WhiteSpace || symbolType == HtmlSymbolType.CloseAngle)
                         break;
                     SyntaxToken token = ReadToken(true, false, SyntaxKind.TextToken);
                     tokenBuilder.Add(token);
@@ -809,15 +809,15 @@ namespace DevExpress.CodeAnalysis.Html {
                                 SyntaxToken quote = info.elements[0].Token;
                                 QuoteType quoteType = GetQuoteType(quote);
                                 // A String frame holds only the open quote until its text is read.
-                                // Once the text is read it holds two items, and the closing quote
-                                // is then consumed.
+                                // Once the text is read it holds two items, or more when embedded
+                                // code follows the text, and the closing quote is then consumed.
                                 if (info.elements.Count == 1)
                                 {
                                     IReadOnlyList<SyntaxToken> textTokens = ReadStringTokens(quoteType, quote.SpanStart);
                                     AddNode(new TextSyntax(textTokens));
                                     continue;
                                 }
-                                if (info.elements.Count == 2)
+                                if (info.elements.Count >= 2)
                                 {
                                     HtmlSymbolType closeQuoteHtmlType = GetHtmlQuoteType(quoteType);
                                     if (Expect(closeQuoteHtmlType))
@@ -928,9 +928,9 @@ namespace DevExpress.CodeAnalysis.Html {
                             }
                             else
                             {
-                                // With no name after "</", both the name and the ">" become
-                                // missing tokens of CloseAngleToken kind at the same position.
-                                identifierToken = MissingToken(SyntaxKind.CloseAngleToken, lessThanSlashToken.FullSpan.End);
+                                // With no name after "</", the name and the ">" become missing
+                                // tokens at the same position.
+                                identifierToken = MissingToken(SyntaxKind.IdentifierToken, lessThanSlashToken.FullSpan.End);
                                 closeAngleToken = MissingToken(SyntaxKind.CloseAngleToken, identifierToken.FullSpan.End);
                             }
                             EndTagSyntax endTagSyntax = new EndTagSyntax(lessThanSlashToken, identifierToken, closeAngleToken);

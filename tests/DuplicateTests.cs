@@ -1,5 +1,8 @@
 using System.IO;
 using System.Linq;
+using DevExpress.CodeAnalysis.Html;
+using DevExpress.CodeAnalysis.Html.Features.Selection;
+using DevExpress.CodeAnalysis.Html.Syntax;
 using DevExpress.CodeAnalysis.Selection;
 using DevExpress.CodeRush.Foundation.Selection;
 using HostStandIn;
@@ -36,6 +39,17 @@ namespace Tests {
 				Assert.AreEqual("<b>3</b>", duplicated.Text);
 				Assert.AreEqual(host.SelectionSpan.End, duplicated.Position);
 			}
+		}
+
+		[Test]
+		public void PatternReadsRazorTokensOutsideTheEmbeddedCodeAndInItsTrivia() {
+			var codes = SyntaxFactory.ParseTree(SourceText.From("<p>@x</p>@{ var a = 1; /* one */ }"), "test.cshtml").Root.DescendantNodes().OfType<RazorCodeSyntax>().ToArray();
+			var pattern = new HtmlDuplicateCodePattern((t, m, l) => "", (t, m, l) => "");
+			Assert.IsTrue(pattern.IsFirstInParentNode(codes[0].TransitionToken));
+			Assert.IsFalse(pattern.IsLastInParentNode(codes[0].TransitionToken));
+			var comment = pattern.SplitToken(codes[1].CodeTokens.Single(t => t.Text == "/* one */"), null).Single();
+			Assert.AreEqual(PartType.Comment, comment.PartType);
+			Assert.AreEqual(ChangePossibility.None, comment.ChangePossibility);
 		}
 
 		[Test]

@@ -23,7 +23,7 @@ namespace Tests {
 		static EditorHost OpenSite(string file, string caretAfter) {
 			var sources = new Dictionary<string, string> {
 				{ ControllerFile, Controller },
-				{ IndexFile, "<p>@Html.Partial(\"_row\")</p>" },
+				{ IndexFile, "<p>@Html.Partial(\"_row\")</p>\n<p>@Html.Partial(\"../shared/_row.cshtml\")</p>" },
 				{ "views/home/about.cshtml", "<h1>About</h1>" },
 				{ "views/shared/_row.cshtml", "<div>row</div>" }
 			};
@@ -39,6 +39,7 @@ namespace Tests {
 		[TestCase(ControllerFile, "return View(", "views/home/index.cshtml")]
 		[TestCase(ControllerFile, "PartialView(\"_r", "views/shared/_row.cshtml")]
 		[TestCase(IndexFile, "Partial(\"_r", "views/shared/_row.cshtml")]
+		[TestCase(IndexFile, "Partial(\"../s", "views/shared/_row.cshtml")]
 		[TestCase(ControllerFile, "View(\"Mis", null)]
 		public void GoToViewOffersTheViewFile(string file, string caretAfter, string view) {
 			using(var host = OpenSite(file, caretAfter)) {

@@ -30,7 +30,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation {
         public string ActiveFilePath {
             // The HTML tree's path wins; the Roslyn document's path is used only when there is no
             // HTML tree or it has no path.
-            get { return HtmlDocument?.FilePath ?? CodeAnalysisDocument?.FilePath; }
+            get { return string.IsNullOrEmpty(HtmlDocument?.FilePath) ? CodeAnalysisDocument?.FilePath : HtmlDocument.FilePath; }
         }
     };
 }

@@ -135,9 +135,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 			// A token with no parent is treated as both first and last in its node.
 			if(token.Parent == null)
 				return true;
-			// Unlike CreateTokenPatternPart, this check does not test that the token starts inside
-			// the root span. The FindToken containment test alone decides the answer.
-			if((token.Parent is RazorCodeSyntax embeddedCode) && embeddedCode.GetEmbeddedCodeRootNode<SyntaxNode>() is SyntaxNode embeddedCodeRoot) {
+			if((token.Parent is RazorCodeSyntax embeddedCode) && embeddedCode.GetEmbeddedCodeRootNode<SyntaxNode>() is SyntaxNode embeddedCodeRoot && embeddedCodeRoot.Span.Contains(token.SpanStart)) {
 				EnsureEmbeddedCodePattern(embeddedCodeRoot);
 				Microsoft.CodeAnalysis.SyntaxToken embeddedToken = embeddedCodeRoot.FindToken(token.SpanStart);
 				return embeddedToken.Span.Contains(token.Span) && embeddedCodePattern.IsFirstInParentNode(embeddedToken);
@@ -148,7 +146,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 		public override bool IsLastInParentNode(SyntaxToken token) {
 			if(token.Parent == null)
 				return true;
-			if((token.Parent is RazorCodeSyntax embeddedCode) && embeddedCode.GetEmbeddedCodeRootNode<SyntaxNode>() is SyntaxNode embeddedCodeRoot) {
+			if((token.Parent is RazorCodeSyntax embeddedCode) && embeddedCode.GetEmbeddedCodeRootNode<SyntaxNode>() is SyntaxNode embeddedCodeRoot && embeddedCodeRoot.Span.Contains(token.SpanStart)) {
 				EnsureEmbeddedCodePattern(embeddedCodeRoot);
 				Microsoft.CodeAnalysis.SyntaxToken embeddedToken = embeddedCodeRoot.FindToken(token.SpanStart);
 				return embeddedToken.Span.Contains(token.Span) && embeddedCodePattern.IsLastInParentNode(embeddedToken);
@@ -164,7 +162,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 		}
 		protected override bool IsSignToken(SyntaxToken token) => false;
 		public override SyntaxToken FindMatchingStartingToken(SyntaxToken token) {
-			if((token.Parent is RazorCodeSyntax embeddedCode) && embeddedCode.GetEmbeddedCodeRootNode<SyntaxNode>() is SyntaxNode embeddedCodeRoot) {
+			if((token.Parent is RazorCodeSyntax embeddedCode) && embeddedCode.GetEmbeddedCodeRootNode<SyntaxNode>() is SyntaxNode embeddedCodeRoot && embeddedCodeRoot.Span.Contains(token.SpanStart)) {
 				EnsureEmbeddedCodePattern(embeddedCodeRoot);
 				Microsoft.CodeAnalysis.SyntaxToken embeddedToken = embeddedCodeRoot.FindToken(token.SpanStart);
 				if(embeddedToken.Span.Contains(token.Span)) {
@@ -241,9 +239,8 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 						Microsoft.CodeAnalysis.SyntaxToken embeddedToken = embeddedCodeRoot.FindToken(token.SpanStart);
 						if(embeddedToken.Span.Contains(token.Span))
 							return embeddedCodePattern.SplitToken(embeddedToken, semanticModel);
-						// When the token falls inside trivia, the trivia parts are computed and
-						// clipped to the token span. The result is not returned, so control always
-						// falls through to the whitespace and text cases below.
+						// When the token falls inside trivia, the trivia parts are clipped to the
+						// token span and returned.
 						Microsoft.CodeAnalysis.SyntaxTrivia trivia = embeddedToken.GetAllTrivia().FirstOrDefault(t => t.Span.Contains(token.Span));
 						if(trivia != default(Microsoft.CodeAnalysis.SyntaxTrivia)) {
 							SyntaxTokenPart[] insideTriviaParts = embeddedCodePattern.SplitTrivia(trivia);
@@ -256,6 +253,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 								}
 								insideTriviaParts = applicableTriviaParts.ToArray();
 							}
+							return insideTriviaParts;
 						}
 					}
 					// Whitespace-only text is treated as an unchangeable comment part, so it never

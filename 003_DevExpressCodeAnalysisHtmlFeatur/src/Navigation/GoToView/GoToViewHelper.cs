@@ -73,9 +73,9 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation.GoToView {
             if (string.IsNullOrEmpty(viewNameOrPath))
                 return string.Empty;
             if(viewNameOrPath.Contains("..")) {
-                // A relative path is resolved against the active file's path, and Uri collapses
+                // A relative path is resolved against the active file's folder, and Uri collapses
                 // the ".." segments.
-                var absoluteUri = new Uri(Path.Combine(activeFilePath, viewNameOrPath));
+                var absoluteUri = new Uri(Path.Combine(Path.GetDirectoryName(activeFilePath), viewNameOrPath));
                 return NormalizePhysicalPath(absoluteUri.AbsolutePath);
             }
             if (viewNameOrPath.StartsWith("~")) {

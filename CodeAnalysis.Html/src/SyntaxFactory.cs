@@ -72,29 +72,29 @@ namespace DevExpress.CodeAnalysis.Html {
             // rebuilt to carry the original keyword text, which keeps the full-string length equal
             // to the source.
             string sub = "Dim a =Sub\r\n" + source.Substring(4, source.Length - 8) + "Sub";
-            string possibleWhiteSpace1 = source.Substring(0, 4);
-            string possibleWhiteSpace2 = source.Substring(source.Length - 4, 4);
+            string codeKeywordText = source.Substring(0, 4);
+            string endCodeKeywordText = source.Substring(source.Length - 4, 4);
             var localDecl = VisualBasicSyntax.ParseExecutableStatement(sub) as VisualBasicNodes.LocalDeclarationStatementSyntax;
             if (localDecl == null)
                 return null;
-            var lamda = localDecl.Declarators[0].Initializer.Value as VisualBasicNodes.MultiLineLambdaExpressionSyntax;
-            if (lamda == null)
+            var lambda = localDecl.Declarators[0].Initializer.Value as VisualBasicNodes.MultiLineLambdaExpressionSyntax;
+            if (lambda == null)
                 return null;
-            var statements = lamda.Statements;
-            SyntaxTriviaList trivia = lamda.SubOrFunctionHeader.GetTrailingTrivia();
+            var statements = lambda.Statements;
+            SyntaxTriviaList trivia = lambda.SubOrFunctionHeader.GetTrailingTrivia();
             // Drops the first trailing trivia of the lambda header, which is the line break added
             // after "Sub" in the wrapper. Without this, the node would be one trivia longer than
             // the source and positions would drift.
             if (trivia.Count > 0)
                 trivia = trivia.RemoveAt(0);
-            Microsoft.CodeAnalysis.SyntaxToken toEndKeyToken = lamda.EndSubOrFunctionStatement.EndKeyword;
-            Microsoft.CodeAnalysis.SyntaxToken endSubOrFunctionKeyWord = lamda.EndSubOrFunctionStatement.BlockKeyword;
+            Microsoft.CodeAnalysis.SyntaxToken endKeywordToken = lambda.EndSubOrFunctionStatement.EndKeyword;
+            Microsoft.CodeAnalysis.SyntaxToken endSubOrFunctionKeyWord = lambda.EndSubOrFunctionStatement.BlockKeyword;
             // The Sub keyword token carries the original leading "Code" text as its text, so the
             // rebuilt block covers exactly the source characters.
-            var subStatement = VisualBasicSyntax.SubStatement(string.Empty).WithSubOrFunctionKeyword(VisualBasicSyntax.Token(VisualBasicSyntax.TriviaList(), VisualBasicSyntaxKind.SubKeyword, trivia, possibleWhiteSpace1));
+            var subStatement = VisualBasicSyntax.SubStatement(string.Empty).WithSubOrFunctionKeyword(VisualBasicSyntax.Token(VisualBasicSyntax.TriviaList(), VisualBasicSyntaxKind.SubKeyword, trivia, codeKeywordText));
             var empty = VisualBasicSyntax.TriviaList();
-            var endSud = VisualBasicSyntax.EndSubStatement(toEndKeyToken, VisualBasicSyntax.Token(empty, VisualBasicSyntaxKind.SubKeyword, empty, possibleWhiteSpace2).WithTriviaFrom(endSubOrFunctionKeyWord));
-            return VisualBasicSyntax.SubBlock(subStatement, statements, endSud);
+            var endSub = VisualBasicSyntax.EndSubStatement(endKeywordToken, VisualBasicSyntax.Token(empty, VisualBasicSyntaxKind.SubKeyword, empty, endCodeKeywordText).WithTriviaFrom(endSubOrFunctionKeyWord));
+            return VisualBasicSyntax.SubBlock(subStatement, statements, endSub);
         }
         private static SyntaxNode ParseVisualBasicCode(string source)
         {
@@ -111,8 +111,8 @@ namespace DevExpress.CodeAnalysis.Html {
             // characters and the statement keeps its offsets.
             var subStatement = VisualBasicSyntax.SubStatement(string.Empty).WithSubOrFunctionKeyword(VisualBasicSyntax.Token(VisualBasicSyntaxKind.SubKeyword, string.Empty));
             var empty = VisualBasicSyntax.TriviaList();
-            var endSud = VisualBasicSyntax.EndSubStatement(VisualBasicSyntax.Token(empty, VisualBasicSyntaxKind.EndKeyword, empty, string.Empty), VisualBasicSyntax.Token(empty, VisualBasicSyntaxKind.SubKeyword, empty, string.Empty));
-            return VisualBasicSyntax.SubBlock(subStatement, statements, endSud);
+            var endSub = VisualBasicSyntax.EndSubStatement(VisualBasicSyntax.Token(empty, VisualBasicSyntaxKind.EndKeyword, empty, string.Empty), VisualBasicSyntax.Token(empty, VisualBasicSyntaxKind.SubKeyword, empty, string.Empty));
+            return VisualBasicSyntax.SubBlock(subStatement, statements, endSub);
         }
         private static SyntaxNode ParseVisualBasicDirective(string directiveName, string source)
         {
@@ -287,7 +287,7 @@ namespace DevExpress.CodeAnalysis.Html {
                 nameToken = ReadToken(true, true, SyntaxKind.IdentifierToken); // <IDENTIFIER>
                 return result;
             }
-            bool isTriviaSymbol(HtmlSymbol symbol)
+            bool IsTriviaSymbol(HtmlSymbol symbol)
             {
                 return symbol.Type == HtmlSymbolType.WhiteSpace || symbol.Type == HtmlSymbolType.NewLine;
 
@@ -346,7 +346,7 @@ namespace DevExpress.CodeAnalysis.Html {
                     HtmlSymbol htmlSymbol = symbols[index] as HtmlSymbol;
                     if (htmlSymbol != null)
                     {
-                        if (!isTriviaSymbol(htmlSymbol))
+                        if (!IsTriviaSymbol(htmlSymbol))
                             break;
                         SyntaxKind triviaKind = GetTriviaKind(htmlSymbol);
                         SyntaxTrivia trivia = new SyntaxTrivia(htmlSymbol.Start.AbsoluteIndex + spanOffset, htmlSymbol.Content, triviaKind);
@@ -681,7 +681,7 @@ namespace DevExpress.CodeAnalysis.Html {
             {
                 var spans = block.Flatten().ToArray();
                 SyntaxToken transitionToken = new SyntaxToken();
-                SyntaxToken atToken = new SyntaxToken();
+                SyntaxToken directiveToken = new SyntaxToken();
                 bool first = true;
                 bool second = true;
                 var directiveBuilder = ImmutableArray.CreateBuilder<SyntaxToken>();
@@ -707,7 +707,7 @@ namespace DevExpress.CodeAnalysis.Html {
                         if (second)
                         {
                             second = false;
-                            atToken = new SyntaxToken(symbol.Content, SyntaxKind.IdentifierToken, symbol.Start.AbsoluteIndex + offset);
+                            directiveToken = new SyntaxToken(symbol.Content, SyntaxKind.IdentifierToken, symbol.Start.AbsoluteIndex + offset);
                         }
                         else
                         {
@@ -719,7 +719,7 @@ namespace DevExpress.CodeAnalysis.Html {
                 // Returns null when there was no span, or no symbol after the transition.
                 if (first || second)
                     return null;
-                return new RazorDirectiveSyntax(transitionToken, atToken, directiveBuilder);
+                return new RazorDirectiveSyntax(transitionToken, directiveToken, directiveBuilder);
             }
             HtmlSyntaxNode ConvertEmbeddedCode(Block block)
             {
@@ -771,11 +771,11 @@ namespace DevExpress.CodeAnalysis.Html {
                         Block blockChild = (Block)child;
                         if (blockChild.Type != BlockType.Markup)
                         {
-                            HtmlSyntaxNode emdeddedCode = ConvertEmbeddedCode(blockChild);
-                            if (emdeddedCode != null)
+                            HtmlSyntaxNode embeddedCode = ConvertEmbeddedCode(blockChild);
+                            if (embeddedCode != null)
                             {
                                 AddTextIfNeeded();
-                                AddNode(emdeddedCode);
+                                AddNode(embeddedCode);
                             }
                         }
                         else

@@ -105,9 +105,9 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
         TextSpan ExpandForEmbeddedCode(TextSpan selection, BaseEmbeddedCodeSyntax embeddedCode) {
             IReadOnlyList<HtmlSyntaxNode> children = embeddedCode.Children;
             if (children.Count > 0) {
-                TextSpan emedContentSpan = children.GetSpan();
-                if (emedContentSpan.NotEqualsAndContains(selection))
-                    return emedContentSpan;
+                TextSpan embeddedContentSpan = children.GetSpan();
+                if (embeddedContentSpan.NotEqualsAndContains(selection))
+                    return embeddedContentSpan;
             }
             // Once the embedded content is fully selected, the embedded language decides the next
             // step; only when it cannot grow further does the selection move to the embedding

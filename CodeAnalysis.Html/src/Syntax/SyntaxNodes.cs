@@ -127,9 +127,9 @@ namespace DevExpress.CodeAnalysis.Html.Syntax {
         /// Returns true when any child span fully covers the given span. An empty array returns
         /// false.
         /// </summary>
-        bool Contains(Microsoft.CodeAnalysis.Text.TextSpan span, Microsoft.CodeAnalysis.Text.TextSpan[] chilrenSpans) {
-            for (int i = 0; i < chilrenSpans.Length; i++)
-                if (chilrenSpans[i].Contains(span))
+        bool Contains(Microsoft.CodeAnalysis.Text.TextSpan span, Microsoft.CodeAnalysis.Text.TextSpan[] childrenSpans) {
+            for (int i = 0; i < childrenSpans.Length; i++)
+                if (childrenSpans[i].Contains(span))
                     return true;
             return false;
         }

@@ -275,9 +275,9 @@ namespace DevExpress.CodeAnalysis.Html {
                 nameToken = new SyntaxToken();
                 if (symbols == null)
                     return false;
-                bool result = SymbolSequenceMatches(symbols, true, true, index, 
-                    new Func<HtmlSymbol, bool>((s) => { return s.Type == HtmlSymbolType.OpenAngle; }), 
-                    new Func<HtmlSymbol, bool>((s) => { return s.Type == HtmlSymbolType.Text && char.IsLetter(s.Content[0]); }));
+                bool result = SymbolSequenceMatches(symbols, true, true, index,
+                    s => s.Type == HtmlSymbolType.OpenAngle,
+                    s => s.Type == HtmlSymbolType.Text && char.IsLetter(s.Content[0]));
                 if (!result)
                     return false;
                 // Any text gathered so far is flushed before the tag token takes the pending
@@ -362,8 +362,8 @@ namespace DevExpress.CodeAnalysis.Html {
                 if (symbols == null)
                     return false;
                 bool result = SymbolSequenceMatches(symbols, false, false, index,
-                    new Func<HtmlSymbol, bool>((s) => { return s.Type == HtmlSymbolType.OpenAngle; }),
-                    new Func<HtmlSymbol, bool>((s) => { return s.Type == HtmlSymbolType.Solidus; }));
+                    s => s.Type == HtmlSymbolType.OpenAngle,
+                    s => s.Type == HtmlSymbolType.Solidus);
                 if (!result)
                     return false;
                 AddTextIfNeeded();
@@ -447,7 +447,7 @@ namespace DevExpress.CodeAnalysis.Html {
                 SyntaxNodeOrToken slashOrCloseAngleToken = elements[elements.Count - 1];
                 SyntaxToken slashGreaterThanToken = new SyntaxToken();
 
-                bool endWithCloseAngle = (slashOrCloseAngleToken).Kind == SyntaxKind.CloseAngleToken;
+                bool endWithCloseAngle = slashOrCloseAngleToken.Kind == SyntaxKind.CloseAngleToken;
                 bool endWithSlashGreaterThan = slashOrCloseAngleToken.Kind == SyntaxKind.SlashGreaterThanToken;
                 // A plain ">" is also stored in the slashGreaterThan slot. Only the token kind
                 // decides below whether the result is an empty element or a start tag.
@@ -1074,7 +1074,6 @@ namespace DevExpress.CodeAnalysis.Html {
                 SyntaxToken closeQuote;
                 SyntaxKind quoteKind = openQuote.Kind;
                 int count = elements.Count;
-                ImmutableArray<SyntaxToken>.Builder unknownTokensBuilder = ImmutableArray.CreateBuilder<SyntaxToken>();
                 // Fewer than three items means the closing quote was not read. A missing one is
                 // placed right after the open quote.
                 if (count < 3)
@@ -1090,12 +1089,6 @@ namespace DevExpress.CodeAnalysis.Html {
                     textValue = new TextSyntax(ImmutableArray.Create(MissingToken(SyntaxKind.TextToken, closeQuote.Span.End)));
                 else
                     textValue = elements[1].Node;
-                for (int i = 1; i < count - 1; i++)
-                {
-                    unknownTokensBuilder.Add(elements[i].Token);
-                }
-                if (unknownTokensBuilder.Count == 0)
-                    unknownTokensBuilder.Add(MissingToken(SyntaxKind.TextToken, openQuote.FullSpan.Start));
                 return new StringSyntax(openQuote, textValue, closeQuote);
             }
             bool IsAttributeEqual(IReadOnlyList<ISymbol> symbols, out SyntaxToken equalToken, ref int index)
@@ -1168,10 +1161,10 @@ namespace DevExpress.CodeAnalysis.Html {
         }
         public static SyntaxTree ParseTree(SourceText sourceText, string filePath)
         {
-            string lang = KnownLanguageNames.GetEmbeddedLanguageFromFileNameOrExtension(filePath);
-            string te = KnownLanguageNames.GetTemplateEngineNameFromFileNameOrExtension(filePath);
-            HtmlDocumentSyntax document = ParseDocument(sourceText, lang);
-            return new DevExpress.CodeAnalysis.Html.SyntaxTree(filePath, lang, te, document); 
+            string embeddedLanguageName = KnownLanguageNames.GetEmbeddedLanguageFromFileNameOrExtension(filePath);
+            string templateEngineName = KnownLanguageNames.GetTemplateEngineNameFromFileNameOrExtension(filePath);
+            HtmlDocumentSyntax document = ParseDocument(sourceText, embeddedLanguageName);
+            return new DevExpress.CodeAnalysis.Html.SyntaxTree(filePath, embeddedLanguageName, templateEngineName, document);
         }
         static void SetPosition(this SyntaxNode node, int position)
         {
@@ -1184,10 +1177,7 @@ namespace DevExpress.CodeAnalysis.Html {
         }
         static void SetPrivateFieldValue(object obj, string fieldName, object newValue, Type type = null)
         {
-            var type2 = type;
-            if (type2 == null)
-                type2 = obj.GetType();
-            var field = type2.GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
+            var field = (type ?? obj.GetType()).GetField(fieldName, BindingFlags.NonPublic | BindingFlags.Instance);
             // Throws NullReferenceException when the field is not found. Both ParseEmbeddingCode
             // and ParseDocument swallow every exception, so the caller gets null.
             field.SetValue(obj, newValue);

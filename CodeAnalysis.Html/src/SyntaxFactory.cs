@@ -166,10 +166,10 @@ namespace DevExpress.CodeAnalysis.Html {
                 public ConvertInfo(State state)
                 {
                     State = state;
-                    elements = new List<SyntaxNodeOrToken>();
+                    Elements = new List<SyntaxNodeOrToken>();
                 }
 
-                public List<SyntaxNodeOrToken> elements { get; }
+                public List<SyntaxNodeOrToken> Elements { get; }
             }
             /// <summary>
             /// The bottom frame is always the Document frame opened in ConvertToHierarchy. The code
@@ -525,11 +525,11 @@ namespace DevExpress.CodeAnalysis.Html {
 
             void AddToken(SyntaxToken syntaxToken)
             {
-                elementStack.Peek().elements.Add(new SyntaxNodeOrToken(syntaxToken));
+                elementStack.Peek().Elements.Add(new SyntaxNodeOrToken(syntaxToken));
             }
             void AddNode(HtmlSyntaxNode syntaxNode)
             {
-                elementStack.Peek().elements.Add(new SyntaxNodeOrToken(syntaxNode));
+                elementStack.Peek().Elements.Add(new SyntaxNodeOrToken(syntaxNode));
             }
             void OpenContext(State state)
             {
@@ -806,18 +806,18 @@ namespace DevExpress.CodeAnalysis.Html {
                                 }
                                 break;
                             case State.String:
-                                SyntaxToken quote = info.elements[0].Token;
+                                SyntaxToken quote = info.Elements[0].Token;
                                 QuoteType quoteType = GetQuoteType(quote);
                                 // A String frame holds only the open quote until its text is read.
                                 // Once the text is read it holds two items, or more when embedded
                                 // code follows the text, and the closing quote is then consumed.
-                                if (info.elements.Count == 1)
+                                if (info.Elements.Count == 1)
                                 {
                                     IReadOnlyList<SyntaxToken> textTokens = ReadStringTokens(quoteType, quote.SpanStart);
                                     AddNode(new TextSyntax(textTokens));
                                     continue;
                                 }
-                                if (info.elements.Count >= 2)
+                                if (info.Elements.Count >= 2)
                                 {
                                     HtmlSymbolType closeQuoteHtmlType = GetHtmlQuoteType(quoteType);
                                     if (Expect(closeQuoteHtmlType))
@@ -852,7 +852,7 @@ namespace DevExpress.CodeAnalysis.Html {
                                     }
                                     // The empty value is positioned after the last item of the
                                     // attribute frame, which is the "=" token.
-                                    TextSyntax textSyntax = new TextSyntax(ReadUnquotedAttributeValue(info.elements.Last().FullSpan.End));
+                                    TextSyntax textSyntax = new TextSyntax(ReadUnquotedAttributeValue(info.Elements.Last().FullSpan.End));
                                     AddNode(textSyntax);
 
                                     CloseContext();
@@ -986,12 +986,12 @@ namespace DevExpress.CodeAnalysis.Html {
                 {
                     if (info.State == State.Element)
                     {
-                        StartTagSyntax startTagSyntax = info.elements[0].Node as StartTagSyntax;
+                        StartTagSyntax startTagSyntax = info.Elements[0].Node as StartTagSyntax;
                         if (startTagSyntax != null)
                         {
                             if (string.Equals(startTagSyntax.NameToken.Text, tagName, StringComparison.InvariantCultureIgnoreCase))
                             {
-                                info.elements.Add(new SyntaxNodeOrToken(endTagSyntax));
+                                info.Elements.Add(new SyntaxNodeOrToken(endTagSyntax));
                                 CloseContext();
                                 return;
                             }
@@ -1009,9 +1009,9 @@ namespace DevExpress.CodeAnalysis.Html {
                 if (elementStack.Count < 1)
                     return null;
                 var element = elementStack.Pop();
-                HtmlSyntaxNode node = CreateNode(element.State, element.elements);
+                HtmlSyntaxNode node = CreateNode(element.State, element.Elements);
                 if (node != null && addNodeToParentContext && elementStack.Count > 0)
-                    elementStack.Peek().elements.Add(new SyntaxNodeOrToken(node));
+                    elementStack.Peek().Elements.Add(new SyntaxNodeOrToken(node));
                 return node;
             }
             HtmlSyntaxNode CreateNode(State state, List<SyntaxNodeOrToken> elements)

@@ -23,7 +23,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation {
 		/// because GetHtmlContext dereferences it.
 		/// </summary>
 		[Import]
-		protected IHtmlLanguageService htmlServices {
+		protected IHtmlLanguageService HtmlLanguageService {
 			get;
 			set;
 		}
@@ -38,7 +38,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation {
 		HtmlNavigationProviderContext GetHtmlContext(DevExpress.CodeAnalysis.Workspaces.IProviderContext context) {
 			// A null active document passes a null path to GetDocument. The context must also
 			// implement ICodeAnalysisDocumentProvider, or the cast throws InvalidCastException.
-			return new HtmlNavigationProviderContext(htmlServices.GetDocument(context.ActiveDocument?.FilePath),
+			return new HtmlNavigationProviderContext(HtmlLanguageService.GetDocument(context.ActiveDocument?.FilePath),
 				((ICodeAnalysisDocumentProvider)context).GetDocument(),
 				context.SelectionSpan,
 				context.CancellationToken);

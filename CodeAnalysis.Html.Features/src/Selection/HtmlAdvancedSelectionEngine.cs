@@ -22,7 +22,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
     [Export(typeof(IAdvancedSelectionEngine))]
     internal sealed class HtmlAdvancedSelectionEngine : BaseSelectionEngine, IAdvancedSelectionEngine {
         [Import]
-        public IHtmlLanguageService HtmlServices { get; set; }
+        public IHtmlLanguageService HtmlLanguageService { get; set; }
         [Import]
         public CSharpAdvancedSelection CsharpAdvancedSelection { get; set; }
         [Import]
@@ -194,9 +194,9 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
             return element.Span;
         }
         public TextSpan ExpandSelection(ITextView textView, TextSpan selection) {
-            if (textView == null || HtmlServices == null)
+            if (textView == null || HtmlLanguageService == null)
                 return selection;
-            HtmlDocumentSyntax syntaxRoot = HtmlServices.GetDocument(textView.TextDocument.FilePath)?.Root;
+            HtmlDocumentSyntax syntaxRoot = HtmlLanguageService.GetDocument(textView.TextDocument.FilePath)?.Root;
             if (syntaxRoot == null)
                 return selection;
             TextSpan newSelection = ExpandSelectionInternal(syntaxRoot, selection);
@@ -256,7 +256,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
         /// markup tree, the document, its semantic model or its syntax root is unavailable.
         /// </summary>
         public DuplicatedCode DuplicateSelection(DuplicateCodeContext context) {
-            HtmlDocumentSyntax syntaxRoot = HtmlServices.GetDocument(context.FilePath)?.Root;
+            HtmlDocumentSyntax syntaxRoot = HtmlLanguageService.GetDocument(context.FilePath)?.Root;
             if (syntaxRoot == null)
                 return null;
             Microsoft.CodeAnalysis.Document document = context.TextDocument.GetCodeAnalysisDocument();
@@ -288,7 +288,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
         /// line.
         /// </summary>
         public DuplicatedCode DuplicateLine(DuplicateCodeContext context) {
-            HtmlDocumentSyntax syntaxRoot = HtmlServices.GetDocument(context.FilePath)?.Root;
+            HtmlDocumentSyntax syntaxRoot = HtmlLanguageService.GetDocument(context.FilePath)?.Root;
             if (syntaxRoot == null)
                 return null;
             Microsoft.CodeAnalysis.Document document = context.TextDocument.GetCodeAnalysisDocument();

@@ -16,7 +16,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation.GoToView {
         internal IViewNavigationService NavigationService { get; set; }
         [Import]
         internal IVSEvents VSEvents { get; set; }
-        private void ehCommandExecutingAsync(object sender, CommandExecutingEventArgs ea) {
+        private void ehCommandExecuting(object sender, CommandExecutingEventArgs ea) {
             try {
                 // Only command 935 of the standard 97 command set is handled; every other command
                 // passes through untouched.
@@ -38,10 +38,10 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation.GoToView {
             }
         }
         public void Start() {
-            VSEvents.CommandExecuting += ehCommandExecutingAsync;
+            VSEvents.CommandExecuting += ehCommandExecuting;
         }
         public void Stop() {
-            VSEvents.CommandExecuting -= ehCommandExecutingAsync;
+            VSEvents.CommandExecuting -= ehCommandExecuting;
         }
         public int Order { get { return 445; } }
     }

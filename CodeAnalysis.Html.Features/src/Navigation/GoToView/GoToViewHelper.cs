@@ -162,7 +162,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation.GoToView {
         /// Handles a view name written as a constant string inside embedded code in an HTML view.
         /// Any step that does not match gives an empty string.
         /// </summary>
-        static string GetViewFilePathFromHtmlAsync(HtmlDocumentSyntax html, SemanticModel semantic, TextSpan selection) {
+        static string GetViewFilePathFromHtml(HtmlDocumentSyntax html, SemanticModel semantic, TextSpan selection) {
             var embedded  = html.FindNode(selection, false) as BaseEmbeddedCodeSyntax;
             if(embedded == null)
                 return string.Empty;
@@ -237,7 +237,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation.GoToView {
         public static string GetViewFilePath(HtmlDocumentSyntax htmlRoot, SemanticModel semantic, TextSpan selection) {
             try {
                 if(htmlRoot != null)
-                    return GetViewFilePathFromHtmlAsync(htmlRoot, semantic, selection);
+                    return GetViewFilePathFromHtml(htmlRoot, semantic, selection);
                 return GetViewFilePathFromController(semantic, selection);
             }
             catch { }

@@ -16,11 +16,10 @@ namespace DevExpress.CodeAnalysis.Html.Features.Contexts {
             if (active == null)
                 return Task.FromResult(false);
 
-            var current = active;
-            if (current.Kind != SyntaxKind.Comment)
+            if (active.Kind != SyntaxKind.Comment)
                 return Task.FromResult(false);
 
-            var commentNode = (Syntax.CommentSyntax)current;
+            var commentNode = (Syntax.CommentSyntax)active;
             // The span runs between the opening and closing markers, so a caret on "<!--" or "-->"
             // is outside.
             var start = commentNode.LessThanExclamationMinusMinusToken.Span.End;

@@ -209,8 +209,8 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
 					// may change in text only.
 					if(token.Parent is AttributeSyntax attribute && attribute.NameToken == token)
 						return new SyntaxTokenPart[] { new SyntaxTokenPart(token.ToString(), token.Span, (int)token.Kind, ChangePossibility.TokenText | ChangePossibility.RawKind, PartType.AttributeName, string.Empty, string.Empty, 0) };
-					if(((token.Parent is StartTagSyntax startTag && startTag.NameToken == token)
-						|| (token.Parent is EmptyElementSyntax emptyTag && emptyTag.NameToken == token)))
+					if((token.Parent is StartTagSyntax startTag && startTag.NameToken == token)
+						|| (token.Parent is EmptyElementSyntax emptyTag && emptyTag.NameToken == token))
 						return new SyntaxTokenPart[] { new SyntaxTokenPart(token.ToString(), token.Span, (int)token.Kind, ChangePossibility.TokenText | ChangePossibility.RawKind, PartType.TagName, string.Empty, string.Empty, 0) };
 					if(token.Parent is EndTagSyntax endTag && endTag.NameToken == token)
 						return new SyntaxTokenPart[] { new SyntaxTokenPart(token.ToString(), token.Span, (int)token.Kind, ChangePossibility.TokenText | ChangePossibility.RawKind, PartType.ClosingCharsBeforeTagName, string.Empty, string.Empty, 0) };

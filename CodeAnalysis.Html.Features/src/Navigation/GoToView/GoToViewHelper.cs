@@ -283,7 +283,7 @@ namespace DevExpress.CodeAnalysis.Html.Features.Navigation.GoToView {
                     return string.Empty;
                 // The parameter must belong to the Controller type itself, not to an override or a
                 // lookalike method.
-                if(!(viewControllerType.Equals(parameterSymbol.ContainingType)))
+                if(!viewControllerType.Equals(parameterSymbol.ContainingType))
                     return string.Empty;
                 var constant = semantic.GetConstantValue(expressionSyntax);
                 if(!constant.HasValue)

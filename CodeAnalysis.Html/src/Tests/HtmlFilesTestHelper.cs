@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.CodeAnalysis.Text;
 
 namespace DevExpress.CodeAnalysis.Html.Tests {
@@ -60,16 +61,16 @@ namespace DevExpress.CodeAnalysis.Html.Tests {
 			return DevExpress.CodeRush.Platform.KnownLanguageNames.GetLanguageFromFileNameOrExtension(fileName) == "HTML";
 		}
 		public string[] GetCodeFiles() {
-			return System.Linq.Enumerable.ToArray(codeFileMap.Values);
+			return codeFileMap.Values.ToArray();
 		}
 		public string[] GetCodeFileNames() {
-			return System.Linq.Enumerable.ToArray(codeFileMap.Keys);
+			return codeFileMap.Keys.ToArray();
 		}
 		public string[] GetMarkupFiles() {
-			return System.Linq.Enumerable.ToArray(markupFileMap.Values);
+			return markupFileMap.Values.ToArray();
 		}
 		public string[] GetMarkupFileNames() {
-			return System.Linq.Enumerable.ToArray(markupFileMap.Keys);
+			return markupFileMap.Keys.ToArray();
 		}
 	}
 }

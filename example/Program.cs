@@ -1,4 +1,4 @@
-// The host example: starts the features in the host stand-in on a site folder and prints what one job
+// The host example: starts the features in the host stand-in on a site folder and prints what one command
 // computes for a file of that site at a caret or selection given as text offsets.
 using System;
 using System.Collections.Generic;

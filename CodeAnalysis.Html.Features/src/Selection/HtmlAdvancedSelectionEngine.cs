@@ -24,9 +24,9 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
         [Import]
         public IHtmlLanguageService HtmlLanguageService { get; set; }
         [Import]
-        public CSharpAdvancedSelection CsharpAdvancedSelection { get; set; }
+        public CSharpAdvancedSelection CSharpAdvancedSelection { get; set; }
         [Import]
-        public VisualBasicAdvancedSelection VbAdvancedSelection { get; set; }
+        public VisualBasicAdvancedSelection VisualBasicAdvancedSelection { get; set; }
         /// <summary>
         /// Hands the selection to the C# or Visual Basic expander for the code tree behind this
         /// embedded block. Returning the input span unchanged tells the caller that no step was
@@ -47,9 +47,9 @@ namespace DevExpress.CodeAnalysis.Html.Features.Selection {
                 // selection.
                 switch (language) {
                     case "C#":
-                        return CsharpAdvancedSelection.ExpandSelection(root, selection);
+                        return CSharpAdvancedSelection.ExpandSelection(root, selection);
                     case "Visual Basic":
-                        return VbAdvancedSelection.ExpandSelection(root, selection);
+                        return VisualBasicAdvancedSelection.ExpandSelection(root, selection);
                 }
             }
             catch { }
